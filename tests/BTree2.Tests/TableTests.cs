@@ -142,11 +142,12 @@ public class TableTests
         Assert.Equal(new[] { 1, 2, 3 }, Read(t, true));
         Assert.Equal(new[] { 3, 2, 1 }, Read(t, false));
 
+        var empty = NewTable();
         Cursor curs = null;
         Data d = new Rec(0);
-        NewTable().Open(true, ref curs);
+        empty.Open(true, ref curs);
         Assert.True(curs.EOF);
-        NewTable().Read(ref curs, ref d);
+        empty.Read(ref curs, ref d);
         Assert.Null(d);
     }
 
