@@ -101,27 +101,21 @@ namespace BTree2
         /// </summary>
         void AddDo(ref Element e, ref bool h, Data d)
         {
-            const bool fin = true;
-            if (global::Microsoft.VisualBasic.Information.IsNothing(e) is var argIsNothing && argIsNothing == false)
-            { }
-            else
+            if (global::Microsoft.VisualBasic.Information.IsNothing(e))
             {
-                if (argIsNothing == fin)
-                {
-                    // The spare element tw already carries the ep and en neighbours picked up on
-                    // the way down, so it becomes the new node. A fresh spare replaces it for any
-                    // later insert.
-                    e = this.tw;
-                    this.tw = new Element();
-                    e.ed = d;
-                    this.tc = e;
-                    h = true;
-                    // The neighbour links must be spliced in here, before the rotations above
-                    // change the tree shape. The ep and en chain follows sort order, not tree
-                    // shape, so rotations leave it untouched.
-                    AddDoChain(ref e);
-                    return;
-                }
+                // The spare element tw already carries the ep and en neighbours picked up on
+                // the way down, so it becomes the new node. A fresh spare replaces it for any
+                // later insert.
+                e = this.tw;
+                this.tw = new Element();
+                e.ed = d;
+                this.tc = e;
+                h = true;
+                // The neighbour links must be spliced in here, before the rotations above
+                // change the tree shape. The ep and en chain follows sort order, not tree
+                // shape, so rotations leave it untouched.
+                AddDoChain(ref e);
+                return;
             }
 
             switch (d.Compare(ref e.ed))
@@ -332,7 +326,7 @@ namespace BTree2
         /// </summary>
         void AddDoChain(ref Element e)
         {
-            if (global::Microsoft.VisualBasic.Information.IsNothing(e.ep) is var argIsNothing && argIsNothing == false)
+            if (global::Microsoft.VisualBasic.Information.IsNothing(e.ep) == false)
             {
                 e.en = e.ep.en;
                 e.ep.en = e;
@@ -407,16 +401,10 @@ namespace BTree2
         /// </summary>
         void DeleteDo(ref Data f, ref Element e, ref bool h)
         {
-            const bool fin = true;
-            if (global::Microsoft.VisualBasic.Information.IsNothing(e) is var argIsNothing && argIsNothing == false)
-            { }
-            else
+            if (global::Microsoft.VisualBasic.Information.IsNothing(e))
             {
-                if (argIsNothing == fin)
-                {
-                    h = false;
-                    return;
-                }
+                h = false;
+                return;
             }
 
             switch (f.Compare(ref e.ed))
@@ -681,28 +669,19 @@ namespace BTree2
         /// </summary>
         void DeleteDoChainD(ref Element e)
         {
-            const bool fin = true;
-            if (global::Microsoft.VisualBasic.Information.IsNothing(e.ep) is var argIsNothing && argIsNothing == false)
+            if (global::Microsoft.VisualBasic.Information.IsNothing(e.ep) == false)
             {
                 e.ep.en = e.en;
             }
             else
             {
-                if (argIsNothing == fin)
-                {
-                    this.tt = e.en;
-                }
+                this.tt = e.en;
             }
 
-            if (global::Microsoft.VisualBasic.Information.IsNothing(e.en) is var argIsNothing1 && argIsNothing1 == false)
-            { }
-            else
+            if (global::Microsoft.VisualBasic.Information.IsNothing(e.en))
             {
-                if (argIsNothing1 == fin)
-                {
-                    this.tb = e.ep;
-                    return;
-                }
+                this.tb = e.ep;
+                return;
             }
 
             e.en.ep = e.ep;
@@ -710,28 +689,19 @@ namespace BTree2
 
         void DeleteDoChainM(ref Element e)
         {
-            const bool fin = true;
-            if (global::Microsoft.VisualBasic.Information.IsNothing(e.ep) is var argIsNothing && argIsNothing == false)
+            if (global::Microsoft.VisualBasic.Information.IsNothing(e.ep) == false)
             {
                 e.ep.en = e;
             }
             else
             {
-                if (argIsNothing == fin)
-                {
-                    this.tt = e;
-                }
+                this.tt = e;
             }
 
-            if (global::Microsoft.VisualBasic.Information.IsNothing(e.en) is var argIsNothing1 && argIsNothing1 == false)
-            { }
-            else
+            if (global::Microsoft.VisualBasic.Information.IsNothing(e.en))
             {
-                if (argIsNothing1 == fin)
-                {
-                    this.tb = e;
-                    return;
-                }
+                this.tb = e;
+                return;
             }
 
             e.en.ep = e;
@@ -840,10 +810,9 @@ namespace BTree2
         /// </summary>
         Element FindEqual(ref Data f, Element e)
         {
-            const bool fin = true;
             while (true)
             {
-                if (global::Microsoft.VisualBasic.Information.IsNothing(e) is var argIsNothing && argIsNothing == false)
+                if (global::Microsoft.VisualBasic.Information.IsNothing(e) == false)
                 {
                     switch (f.Compare(ref e.ed))
                     {
@@ -865,8 +834,7 @@ namespace BTree2
                 }
                 else
                 {
-                    if (argIsNothing == fin)
-                        return e;
+                    return e;
                 }
             }
         }
@@ -877,7 +845,6 @@ namespace BTree2
         /// </summary>
         void FindGreater(ref Data f, ref Quality q, Element e)
         {
-            const bool fin = true;
             if (global::Microsoft.VisualBasic.Information.IsNothing(e) == false && global::Microsoft.VisualBasic.Information.IsNothing(tc))
             {
                 FindGreater(ref f, ref q, e.el);
@@ -898,14 +865,13 @@ namespace BTree2
 
                         default:
                             {
-                                if (q.Equal() is var argIsNothing && argIsNothing == false)
+                                if (q.Equal() == false)
                                 {
                                     FindGreater(ref f, ref q, e.er);
                                 }
                                 else
                                 {
-                                    if (argIsNothing == fin)
-                                        this.tc = e;
+                                    this.tc = e;
                                 }
 
                                 break;
@@ -922,7 +888,6 @@ namespace BTree2
         /// </summary>
         void FindLess(ref Data f, ref Quality q, Element e)
         {
-            const bool fin = true;
             if (global::Microsoft.VisualBasic.Information.IsNothing(e) == false && global::Microsoft.VisualBasic.Information.IsNothing(tc))
             {
                 FindLess(ref f, ref q, e.er);
@@ -943,14 +908,13 @@ namespace BTree2
 
                         default:
                             {
-                                if (q.Equal() is var argIsNothing && argIsNothing == false)
+                                if (q.Equal() == false)
                                 {
                                     FindLess(ref f, ref q, e.el);
                                 }
                                 else
                                 {
-                                    if (argIsNothing == fin)
-                                        this.tc = e;
+                                    this.tc = e;
                                 }
 
                                 break;
@@ -1071,17 +1035,11 @@ namespace BTree2
         /// </summary>
         public void Replace(ref Data d)
         {
-            const bool fin = true;
-            Data a = Find(d, "=");
-            if (global::Microsoft.VisualBasic.Information.IsNothing(tc) is var argIsNothing && argIsNothing == false)
-            { }
-            else
+            Find(d, "=");
+            if (global::Microsoft.VisualBasic.Information.IsNothing(tc))
             {
-                if (argIsNothing == fin)
-                {
-                    ABEND("FatalError(Table.Replace)");
-                    return;
-                }
+                ABEND("FatalError(Table.Replace)");
+                return;
             }
 
             tc.ed = null;
