@@ -357,14 +357,14 @@ namespace BTree2
             ApplyDo(tr, ref handle);
         }
 
-        void ApplyDo(Element tr, ref object handle)
+        void ApplyDo(Element e, ref object handle)
         {
-            if (global::Microsoft.VisualBasic.Information.IsNothing(tr) == false)
+            if (global::Microsoft.VisualBasic.Information.IsNothing(e) == false)
             {
-                ApplyDo(tr.el, ref handle);
-                this.tc = tr;
-                tr.ed.Apply(ref handle);
-                ApplyDo(tr.er, ref handle);
+                ApplyDo(e.el, ref handle);
+                this.tc = e;
+                e.ed.Apply(ref handle);
+                ApplyDo(e.er, ref handle);
             }
         }
 
@@ -987,7 +987,6 @@ namespace BTree2
         /// </summary>
         public void Open(bool fore, ref Cursor curs)
         {
-            const bool back = true;
             curs = new Cursor();
             switch (fore)
             {
@@ -997,7 +996,7 @@ namespace BTree2
                         curs.direction = directionEnum.back;
                         break;
                     }
-                case back:
+                case true:
                     {
                         curs.addr = tt;
                         curs.direction = directionEnum.fore;
